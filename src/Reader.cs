@@ -7,7 +7,6 @@
  * which Turn then reads, so Turn is only called after Go has shown an entry.
  */
 using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using System;
 using System.Collections.Generic;
 using TMPro;
