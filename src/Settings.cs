@@ -43,6 +43,21 @@ internal static class Settings
     public static Color MarkerColour { get; private set; }
     public static string MarkerHex { get; private set; }
 
+    /// <summary>
+    /// The switches that the game's settings page shows, in its order; each is bound to the entry of
+    /// the same section and key in Init.
+    /// </summary>
+    public static readonly Switch[] All =
+    {
+        new("Rundown page", "Counts", "Log counts", "Under each expedition, above the tier marker and on each rundown button: the achievement logs read."),
+        new("Rundown page", "Levels done", "Counts of levels done", "Expeditions whose logs are all read show their count too, greyed."),
+        new("Rundown page", "Read logs button", "READ LOGS button", "Above CREDITS: READ LOGS, to read again the logs you have read."),
+        new("Markers", "Terminals", "Terminal markers", "In a level: a marker on every terminal that holds an achievement log not read yet."),
+        new("Terminal", "FIND_LOGS", "FIND_LOGS command", "At any terminal, FIND_LOGS lists the terminals holding a log still needed."),
+        new("Terminal", "Count under LOGS", "Count under LOGS", "A terminal's LOGS list ends with the logs read and the files still needed."),
+        new("Lobby", "Logs others need", "Logs others need", "In a lobby: share the logs read with the other players who have this mod, and show theirs."),
+    };
+
     public static void Init(ConfigFile config)
     {
         _file = config;
@@ -78,10 +93,24 @@ internal static class Settings
             + "markers include the logs they still need, saying who needs them (a log read by anyone "
             + "in the lobby counts for everyone), and an expedition's window their counts. Shared "
             + "through the Steam lobby; players without the mod see nothing of it.");
+        // The entries bound above, so that a switch and its property read one value.
+        foreach (var s in All) s.Entry = config.Bind(s.Section, s.Key, s.Default, s.Help);
 
         Apply();
         // Recorded after Init, so an unchanged file causes no reload on the first check.
         _written = Written();
+    }
+
+    /// <summary>
+    /// A switch flipped on the settings page, written to the file at once.
+    /// </summary>
+    public static void Set(Switch s, bool on)
+    {
+        s.Entry.Value = on;
+        _file.Save();
+        // The file written here is no edit to read again.
+        _written = Written();
+        Plugin.L.LogInfo($"settings: {s.Section} / {s.Key} {(on ? "on" : "off")}");
     }
 
     /// <summary>
