@@ -42,6 +42,16 @@ static class Game
         Host.Frames();
     }
 
+    // A lobby of this player, "Me", and Ann, who has the plug-in and has read nothing, and Bob, who hasn't it.
+    public static SNet_Player Lobby()
+    {
+        var me = new SNet_Player { NickName = "Me", IsLocal = true };
+        var ann = new SNet_Player { NickName = "Ann" };
+        ann.Data["GTFOLogTracker.read"] = "";
+        SNet_Lobby.Current = new SNet_Lobby { Players = { me, ann, new SNet_Player { NickName = "Bob" } } };
+        return me;
+    }
+
     public static string Line(string at) => Host.Lines().GetValueOrDefault(at);
 
     public static void Press(UnityEngine.KeyCode key)

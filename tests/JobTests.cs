@@ -4,7 +4,6 @@ using System.Linq;
 using CellMenu;
 using HarmonyLib;
 using LevelGeneration;
-using SNetwork;
 using UnityEngine;
 using Xunit;
 
@@ -105,10 +104,7 @@ public class JobTests
     public void Job8_the_lobby_shares_the_logs_read()
     {
         Game.Set("Logs others need", "true");
-        var me = new SNet_Player { NickName = "Me", IsLocal = true };
-        var ann = new SNet_Player { NickName = "Ann" };
-        ann.Data["GTFOLogTracker.read"] = "";
-        SNet_Lobby.Current = new SNet_Lobby { Players = { me, ann, new SNet_Player { NickName = "Bob" } } };
+        var me = Game.Lobby();
         Host.Choose(0);
         Assert.Equal("101,103,201", me.Data["GTFOLogTracker.read"]);
         Assert.EndsWith("missing: ZONE 2   Ann <color=#E8963C>0/2</color>", Game.Line("expedition window"));

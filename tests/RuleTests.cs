@@ -2,7 +2,6 @@
 using System.Linq;
 using LevelGeneration;
 using Player;
-using SNetwork;
 using UnityEngine;
 using Xunit;
 
@@ -52,10 +51,7 @@ public class RuleTests
     public void The_lobby_shares_nothing_with_its_setting_off()
     {
         Game.Set("Logs others need", "true");
-        var me = new SNet_Player { NickName = "Me", IsLocal = true };
-        var ann = new SNet_Player { NickName = "Ann" };
-        ann.Data["GTFOLogTracker.read"] = "";
-        SNet_Lobby.Current = new SNet_Lobby { Players = { me, ann } };
+        var me = Game.Lobby();
         Host.Choose(0);
         Game.Set("Logs others need", "false");
         Assert.False(me.Data.ContainsKey("GTFOLogTracker.read"));
