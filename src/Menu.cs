@@ -1,13 +1,9 @@
 namespace GTFOLogTracker;
 
 using System.Collections.Generic;
-using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Text;
-using BepInEx.Logging;
 using CellMenu;
 using GameData;
-using HarmonyLib;
 using TMPro;
 using UnityEngine;
 using Il2CppInterop.Runtime;

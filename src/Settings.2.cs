@@ -7,13 +7,9 @@
  * so the page never stores it.
  */
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using BepInEx.Configuration;
-using BepInEx.Logging;
 using CellMenu;
 using HarmonyLib;
-using Il2CppInterop.Runtime.InteropTypes;
 
 namespace GTFOLogTracker;
 
