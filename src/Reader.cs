@@ -100,7 +100,7 @@ internal static class Reader
             Header = "LOGS READ",
             UpperText = " ",
             LowerText = " ",
-            OnCloseCallback = DelegateSupport.ConvertDelegate<Il2CppSystem.Action>((Action)(() => { }))
+            OnCloseCallback = DelegateSupport.ConvertDelegate<Il2CppSystem.Action>(() => { })
         });
 
         // ShowPopup returned no popup, so the one the layer now holds is taken instead.
