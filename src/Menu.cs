@@ -112,20 +112,20 @@ static class Menu
                     foreach (var member in Lobby.Others)
                         if (member.Read != null)
                         {
-                            var (o, total) = Logs.Count(places, member.Read);
-                            rest.Add(member.Name + " " + Count(o, total));
+                            var (theirs, total) = Logs.Count(places, member.Read);
+                            rest.Add(member.Name + " " + Count(theirs, total));
                         }
                     text += "   " + string.Join(", ", rest);
                 }
             }
         }
         var known = Lines.ContainsKey(window.Pointer);
-        var queue = Get(window, line, "window", text != null, 520f);
-        if (queue == null) return;
+        var ours = Get(window, line, "window", text != null, 520f);
+        if (ours == null) return;
         // A new line shrinks rather than wraps when the text is too long for it.
         if (!known)
         {
-            var fit = queue.Text;
+            var fit = ours.Text;
             fit.enableWordWrapping = false;
             fit.fontSizeMax = fit.fontSize;
             fit.fontSizeMin = fit.fontSize * 0.55f;
@@ -136,11 +136,11 @@ static class Menu
         var heatAt = line.transform.localPosition;
         var gap = depth != null ? depth.transform.localPosition.y - heatAt.y : 0f;
         if (gap < 5f) gap = 28f;
-        Set(queue, text, new Vector3(heatAt.x + queue.ShiftX, heatAt.y - gap, heatAt.z));
+        Set(ours, text, new Vector3(heatAt.x + ours.ShiftX, heatAt.y - gap, heatAt.z));
         if (text == null || _reportedWindow) return;
         _reportedWindow = true;
         Plugin.L.LogInfo($"menu: window depth line at {Pos(depth)}, heat line at {Pos(line)} size {line.rectTransform.sizeDelta} " +
-                         $"pivot {line.rectTransform.pivot}; logs line at {Pos(queue.Text)} size {queue.Text.rectTransform.sizeDelta}: {text}");
+                         $"pivot {line.rectTransform.pivot}; logs line at {Pos(ours.Text)} size {ours.Text.rectTransform.sizeDelta}: {text}");
     }
 
     // The places of the logs still needed, in order, each once with a count when it holds more than one.
@@ -164,9 +164,9 @@ static class Menu
         {
             var space = where.LastIndexOf(' ');
             var stem = space > 0 ? where[..space] : where;
-            var gave = space > 0 ? where[(space + 1)..] : "";
-            var numbered = space > 0 && int.TryParse(gave, out _);
-            if (numbered && stem == last) text.Append(", ").Append(gave);
+            var number = space > 0 ? where[(space + 1)..] : "";
+            var numbered = space > 0 && int.TryParse(number, out _);
+            if (numbered && stem == last) text.Append(", ").Append(number);
             else
             {
                 if (last != null) text.Append(", ");

@@ -2,7 +2,7 @@
  * Lets the player reread the achievement logs they have already read, in the game's global popup.
  * Open wraps Show, which gathers the read logs of the rundown on screen (or of all rundowns) into
  * Entries, puts up the popup, lays out its header, upper and lower texts, and shows one entry.
- * Update does nothing unless Open(out) finds that same popup still up; then it polls keys, wheel
+ * Update does nothing unless IsOpen(out) finds that same popup still up; then it polls keys, wheel
  * and controllers and calls Go to change log or Turn to change page. Go sets _index and _pages,
  * which Turn then reads, so Turn is only called after Go has shown an entry.
  */
@@ -81,7 +81,7 @@ internal static class Reader
     {
         // The reader's popup is still up, so a second press does nothing; the call also fills
         // layer.
-        if (Open(out GlobalPopupMessageGuiLayer layer)) return;
+        if (IsOpen(out GlobalPopupMessageGuiLayer layer)) return;
         // Some other popup holds the layer, and the reader does not replace it.
         if (layer != null && layer.Popup != null)
         {
@@ -113,7 +113,7 @@ internal static class Reader
         _foot = popup.m_lowerText;
         if (_head == null || _body == null || _foot == null)
         {
-            // Clearing _popup makes Open(out) and Update treat the reader as closed.
+            // Clearing _popup makes IsOpen(out) and Update treat the reader as closed.
             _popup = null;
             Plugin.L.LogWarning("reader: the popup has no texts");
             return;
@@ -336,7 +336,7 @@ internal static class Reader
     /// Whether the popup the reader put on is still up: the layer's popup,
     /// with its GameObject active.
     /// </summary>
-    static bool Open(out GlobalPopupMessageGuiLayer layer)
+    static bool IsOpen(out GlobalPopupMessageGuiLayer layer)
     {
         // layer is always assigned, even on the early return, because Show checks it.
         layer = GuiManager.GlobalPopupMessageLayer;
@@ -359,7 +359,7 @@ internal static class Reader
     /// </summary>
     public static void Update()
     {
-        if (_popup is null || !Open(out _)) return;
+        if (_popup is null || !IsOpen(out _)) return;
 
         // Each is -1, 0 or +1. A later check overrides an earlier one: left beats right when both
         // are pressed, and the wheel or a controller overrides the keys.
@@ -392,7 +392,7 @@ internal static class Reader
                 if (d.Action2.WasPressed) close = true;
             }
 
-        // Closing is checked before anything else. On the next call, Open(out) sees the popup gone
+        // Closing is checked before anything else. On the next call, IsOpen(out) sees the popup gone
         // and clears _popup.
         if (close) { GlobalPopupMessageManager.HidePopup(); return; }
         if (Entries.Count == 0) return;
